@@ -65,9 +65,9 @@ namespace Pdf2Text.Tests
         [Fact]
         public void AccountBalanceReportIndexesPagesByAccount()
         {
-            string[] header = { "Central Depository Company of Pakistan Limited", "Account Balance Report" };
             MakePdf(
-                new[] { header[0], header[1], "Account Number :|1001 ALI KHAN", "HBL 500" },
+                new[] { "Central Depository Company of Pakistan Limited", "Account Balance Report",
+                    "Account Number :|1001 ALI KHAN", "HBL 500" },
                 new[] { "Account Number :|1001 ALI KHAN", "OGDC 20" },
                 new[] { "Account Number :|2002 SARA AHMED", "PSO 7" },
                 new[] { "Account Number :|3003 BILAL SHAH", "LUCK 9" });
@@ -91,10 +91,11 @@ namespace Pdf2Text.Tests
         [Fact]
         public void CapitalGainsCertificateGivesALineForEachPage()
         {
-            string[] first = { "Annual Certificate of Capital Gains", "S.No. 1", "UIN/CNIC/NTN/", "Name",
-                "4210112345671|ALI KHAN", "Address", "Period 01/07/2019 30/06/2020" };
-            MakePdf(first, new[] { "S.No. 2", "UIN/CNIC/NTN/", "Name", "3520298765432|SARA AHMED", "Address",
-                "Period 01/07/2020 30/06/2021" });
+            MakePdf(
+                new[] { "Annual Certificate of Capital Gains", "S.No. 1", "UIN/CNIC/NTN/", "Name",
+                    "4210112345671|ALI KHAN", "Address", "Period 01/07/2019 30/06/2020" },
+                new[] { "S.No. 2", "UIN/CNIC/NTN/", "Name", "3520298765432|SARA AHMED", "Address",
+                    "Period 01/07/2020 30/06/2021" });
 
             Assert.Contains("Annual Certificate of Capital Gains", Run("REPORT.PDF,CGT"));
             Assert.Equal("4210112345671,1,1,From: 01/07/2019To:  30/06/2020\n"
