@@ -222,8 +222,8 @@ namespace Pdf2Text
                             {
                                 cnic = cnic.Split(' ')[0];
                             }
-                            string temp = theLines[i + 4].Replace("Period ", "").Trim();
-                            period = "From: " + temp.Insert((temp.Length / 2), "To: ").Replace(",", "");
+                            string periodText = theLines[i + 4].Replace("Period ", "").Trim();
+                            period = "From: " + periodText.Insert((periodText.Length / 2), "To: ").Replace(",", "");
                         }
 
                     }
