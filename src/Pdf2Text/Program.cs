@@ -39,29 +39,29 @@ namespace Pdf2Text
                     Console.WriteLine(fileName);
                     Console.WriteLine();
                     PdfReader reader = new PdfReader(fileName);
-                    int n = identify(reader);
+                    int reportKind = identify(reader);
                     Thread.Sleep(800);
-                    if (n == 1)
+                    if (reportKind == 1)
                     {
                         Console.WriteLine("CDC Balance file");
                         ReadPdfAccountBalance(reader);
                     }
-                    if (n == 2)
+                    if (reportKind == 2)
                     {
                         Console.WriteLine("CDC Setup Report");
                         ReadPdfSetupReport(reader);
                     }
-                    if (n == 3)
+                    if (reportKind == 3)
                     {
                         Console.WriteLine("Annual Certificate of Capital Gains");
                         ReadPdfCGTCert(reader);
                     }
-                    if ((n == 4) && (identifier == "CGTREPT"))
+                    if ((reportKind == 4) && (identifier == "CGTREPT"))
                     {
                         Console.WriteLine("Capital Gain Loss Report");
                         ReadPdfCGTGainLossReport(reader);
                     }
-                    if (n == -1)
+                    if (reportKind == -1)
                     { 
                         Console.WriteLine("Invalid file");
                         Thread.Sleep(1500);
@@ -299,7 +299,7 @@ namespace Pdf2Text
 
         private static int identify(PdfReader pdfReader)
         {
-            int n = -1;
+            int reportKind = -1;
             ITextExtractionStrategy strategy = new LocationTextExtractionStrategy();
             string thePage = PdfTextExtractor.GetTextFromPage(pdfReader, 1, strategy);
             thePage = Encoding.UTF8.GetString(Encoding.Convert(Encoding.Default, Encoding.UTF8, Encoding.Default.GetBytes(thePage)));
@@ -311,28 +311,28 @@ namespace Pdf2Text
                 {
                     if (theLines[i + 1].Contains("Account Balance Report"))
                     {
-                        n = 1;
+                        reportKind = 1;
                     }
                     if (theLines[i + 1].Contains("Posted Account Report"))
                     {
-                        n = 2;
+                        reportKind = 2;
                     }
                 }
             }
 
             if (theLines[0].Contains("Annual Certificate of Capital Gains"))
             {
-                n = 3;
+                reportKind = 3;
             }
             if ((theLines[0].Contains("National Clearing Company of Pakistan Limited.")) && (theLines[1].Contains("Annual Capital Gain Loss Report")))
             {
-                n = 4;
+                reportKind = 4;
             }
             if (theLines[0].Contains("Annual Capital Gain Loss Report"))
             {
-                n = 4;
+                reportKind = 4;
             }
-            return n;
+            return reportKind;
         }
     }
 }
